@@ -302,12 +302,17 @@ namespace UniExpProcess
                 Experiment.ExpDateTime = DateTime.Now;
 
                 // Start and resume are told apart by the button text, which reads "继续实验" or
-                // "Continue Exp" only after a pause. Here && binds tighter than ||.
+                // "Continue Exp" only after a pause. Here && binds tighter than ||. Only the first
+                // start resets the elapsed time and shows the first session.
                 if (WindowsCultureName == "zh-CN" && btn_Start_Pause.Text != "继续实验" ||
                     WindowsCultureName == "En" && btn_Start_Pause.Text != "Continue Exp")
+                {
                     LogTxt = Experiment.ExpDateTime.ToString(DateTimeFormat) + " at " + ClientName + "\tExperiment " +
                              Experiment.Name + " is started for Participant #" + comboBox_ParticipantID.Text + ":" +
                              txt_ParticipantName.Text;
+                    proc.Experiment.ExpElapsedTime = 0;
+                    ShowNextSession();
+                }
                 else
                     LogTxt = Experiment.ExpDateTime.ToString(DateTimeFormat) + " at " + ClientName + "\tExperiment " +
                              Experiment.Name + " is resumed for Participant #" + comboBox_ParticipantID.Text + ":" +
@@ -326,10 +331,6 @@ namespace UniExpProcess
                     timer_Exp.Start();
                 }
 
-                // This block runs on every start, resume included. Each time, the elapsed time
-                // goes back to 0 and ShowNextSession is called again.
-                proc.Experiment.ExpElapsedTime = 0;
-                ShowNextSession();
                 btn_StartSession.Enabled = true;
                 btn_EndSession.Enabled = true;
             }
@@ -476,7 +477,10 @@ namespace UniExpProcess
                 LogFileName = ExpName + ".log"; // 默认日志文件名称
             }
             else
+            {
                 Dispose();
+                return;
+            }
 
             comboBox_ParticipantID.DataSource =
                 Experiment.Participants.IDs;

@@ -1766,8 +1766,8 @@ namespace UniExpProcess
             {
                 TargetSession.Performer = Sessions[index].Performer;
             }
-            // A Mark or TimeLimit of 0 counts as unset and takes the source value.
-            if (TargetSession.Mark == 0)
+            // An unset Mark (negative) or a TimeLimit of 0 takes the source value.
+            if (TargetSession.Mark < 0)
             {
                 TargetSession.Mark = Sessions[index].Mark;
             }

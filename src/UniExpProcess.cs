@@ -386,6 +386,11 @@ namespace UniExpProcess
                         }
                         else
                         {
+                            // A trial with no actions in any section gets its end time here.
+                            if (CurrentSession.BeforeActions.Count == 0 && CurrentCondition.Actions.Count == 0)
+                            {
+                                CurrentCondition.EndTimes.Add(DateTime.Now);
+                            }
                             return ProcessSession();
                         }
                     }

@@ -136,4 +136,15 @@ namespace UniExpProcess
             return Type;
         }
     }
+
+    /// <summary>
+    /// An independent variable: its name, its levels, and whether it varies between or within
+    /// participants.
+    /// </summary>
+    public class UniExpIVSetting
+    {
+        public string IV_Name = "";
+        public string[] IV_Levels = new string[0];
+        public bool IfBetweenSubjects = false;
+    }
 }
