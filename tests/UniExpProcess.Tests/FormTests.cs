@@ -45,11 +45,16 @@ namespace UniExpProcess.Tests
         [Fact]
         public void WithoutAnExperimentFileTheFormClosesItself()
         {
+            System.Exception thrown = null;
+            System.Threading.ThreadExceptionEventHandler handler = (sender, e) => thrown = e.Exception;
+            Application.ThreadException += handler;
             using (var server = TestSupport.Server())
             {
                 ProcessChartForm form = TestSupport.Open("", server);
                 form.netw.Stop();
+                Application.ThreadException -= handler;
                 Assert.True(form.IsDisposed);
+                Assert.Null(thrown);
             }
         }
 
