@@ -702,9 +702,7 @@ namespace UniExpProcess
 
         private void label_Description_Click(object sender, EventArgs e)
         {
-            // The choice depends only on the installed UI culture, not the current setting. A
-            // zh-CN system always switches to "En", and any other system to "zh-CN".
-            WindowsCultureName = System.Globalization.CultureInfo.InstalledUICulture.Name; 
+            // Each click switches from the current language to the other one.
             if (WindowsCultureName == "zh-CN")
                 WindowsCultureName = "En";
             else

@@ -491,6 +491,12 @@ namespace UniExpProcess
                 action.Command = GetValue(LineText, TempStr, "</");
                 return;
             }
+            TempStr = "<Description>";
+            if (LineText.Contains(TempStr))
+            {
+                action.Description = GetValue(LineText, TempStr, "</");
+                return;
+            }
             //获得动作前驱动作
             TempStr = "<PredecessorActionIDs>";
             // The PredecessorActionIDs and BeforeActionIDs tags fill the same field. A later line
@@ -688,10 +694,10 @@ namespace UniExpProcess
                 if (LineText.Contains("；")) LineText = LineText.Replace("；", ";");
                 if (LineText.Contains("，")) LineText = LineText.Replace("，", ";");
                 String TempSettings = GetValue(LineText, TempStr, "</");
-                // A StartSetting value is appended to the default state flags, never put in their
-                // place. All ';' then become '|'. Example: the default plus "Light:On" becomes
-                // "Action_3_Started:Yes|Action_3_Ended:No|Light:On".
-                action.StartSettingText = action.StartSettingText + ";" + TempSettings;
+                // A StartSetting value is appended to the default state flags, unless it already
+                // begins with them, as a saved one does. All ';' then become '|'. Example: the
+                // default plus "Light:On" becomes "Action_3_Started:Yes|Action_3_Ended:No|Light:On".
+                action.StartSettingText = TempSettings.StartsWith(action.StartSettingText) ? TempSettings : action.StartSettingText + ";" + TempSettings;
                 if (!String.IsNullOrEmpty(action.StartSettingText) && action.StartSettingText.Contains(";"))
                 {
                     action.StartSettingText = action.StartSettingText.Replace(';', '|');
@@ -721,7 +727,7 @@ namespace UniExpProcess
                 String TempSettings = GetValue(LineText, TempStr, "</");
                 // An EndSetting value is appended to the default end flags in the same way, and
                 // the whole string is then turned to '|' separators.
-                action.EndSettingText = action.EndSettingText + ";" + TempSettings;
+                action.EndSettingText = TempSettings.StartsWith(action.EndSettingText) ? TempSettings : action.EndSettingText + ";" + TempSettings;
                 if (!String.IsNullOrEmpty(action.EndSettingText) && action.EndSettingText.Contains(";"))
                 {
                     action.EndSettingText = action.EndSettingText.Replace(';', '|');
@@ -911,12 +917,14 @@ namespace UniExpProcess
         /// <returns></returns>
         public bool ReadExperiment(String ExpFileName)
         {
-            // Sessions, IV settings and experiment settings are cleared first, so a read replaces
-            // the model and does not merge into it. Other experiment fields keep their old values
-            // unless the file sets them.
+            // Sessions, IV settings and experiment settings with their text are cleared first, so
+            // a read replaces the model and does not merge into it. Other experiment fields keep
+            // their old values unless the file sets them.
             Sessions.Clear();
             IVSettings.Clear();
             Settings.Clear();
+            SettingText = "";
+            PossibleSettingText = "";
 
             String LineText;
             // LineNo counts every physical line read, including skipped and commented ones, so the
@@ -1469,8 +1477,22 @@ namespace UniExpProcess
                                 }
                             }
                         }
+                        for (int k = 0; k < action.ListEndConditionText.Count; k++)
+                        {
+                            if (!String.IsNullOrEmpty(action.ListEndConditionText[k]))
+                            {
+                                if (k == 0)
+                                {
+                                    sw.WriteLine("\t\t\t<EndCondition>" + action.ListEndConditionText[k] + "</EndCondition>");
+                                }
+                                else
+                                {
+                                    sw.WriteLine("\t\t\t<OrEndCondition>" + action.ListEndConditionText[k] + "</OrEndCondition>");
+                                }
+                            }
+                        }
                         // StartSettingText already holds the default Started/Ended flags. When
-                        // read back, these are appended to a newly built default.
+                        // read back, it takes the place of the newly built default.
                         if (!String.IsNullOrEmpty(action.StartSettingText))
                         {
                             sw.WriteLine("\t\t\t<StartSetting>" + action.StartSettingText + "</StartSetting>");
@@ -1532,6 +1554,20 @@ namespace UniExpProcess
                                 }
                             }
                         }
+                        for (int k = 0; k < action.ListEndConditionText.Count; k++)
+                        {
+                            if (!String.IsNullOrEmpty(action.ListEndConditionText[k]))
+                            {
+                                if (k == 0)
+                                {
+                                    sw.WriteLine("\t\t\t<EndCondition>" + action.ListEndConditionText[k] + "</EndCondition>");
+                                }
+                                else
+                                {
+                                    sw.WriteLine("\t\t\t<OrEndCondition>" + action.ListEndConditionText[k] + "</OrEndCondition>");
+                                }
+                            }
+                        }
                         if (!String.IsNullOrEmpty(action.StartSettingText))
                         {
                             sw.WriteLine("\t\t\t<StartSetting>" + action.StartSettingText + "</StartSetting>");
@@ -1589,6 +1625,20 @@ namespace UniExpProcess
                                 else
                                 {
                                     sw.WriteLine("\t\t\t<OrStartCondition>" + action.ListStartConditionText[k] + "</OrStartCondition>");
+                                }
+                            }
+                        }
+                        for (int k = 0; k < action.ListEndConditionText.Count; k++)
+                        {
+                            if (!String.IsNullOrEmpty(action.ListEndConditionText[k]))
+                            {
+                                if (k == 0)
+                                {
+                                    sw.WriteLine("\t\t\t<EndCondition>" + action.ListEndConditionText[k] + "</EndCondition>");
+                                }
+                                else
+                                {
+                                    sw.WriteLine("\t\t\t<OrEndCondition>" + action.ListEndConditionText[k] + "</OrEndCondition>");
                                 }
                             }
                         }
@@ -1683,6 +1733,20 @@ namespace UniExpProcess
                                     else
                                     {
                                         sw.WriteLine("\t\t\t<OrStartCondition>" + action.ListStartConditionText[m] + "</OrStartCondition>");
+                                    }
+                                }
+                            }
+                            for (int m = 0; m < action.ListEndConditionText.Count; m++)
+                            {
+                                if (!String.IsNullOrEmpty(action.ListEndConditionText[m]))
+                                {
+                                    if (m == 0)
+                                    {
+                                        sw.WriteLine("\t\t\t<EndCondition>" + action.ListEndConditionText[m] + "</EndCondition>");
+                                    }
+                                    else
+                                    {
+                                        sw.WriteLine("\t\t\t<OrEndCondition>" + action.ListEndConditionText[m] + "</OrEndCondition>");
                                     }
                                 }
                             }
@@ -2446,7 +2510,7 @@ namespace UniExpProcess
             // Condition IDs start again at 1 for each generation and increase across the whole
             // recursion.
             Condition_ID = 1;
-            // The recursion starts at variable 0, so IVSettings must hold at least one entry.
+            // The recursion starts at variable 0. With no IVSettings it adds no condition.
             GenerateExpConditions(thisSession, 0, "");
         }
         /// <summary>
@@ -2457,11 +2521,19 @@ namespace UniExpProcess
         /// <param name="PreNames"></param>
         public void GenerateExpConditions(UniExpSession TargetSession, int IV_ID, String PreNames) 
         {
+            if (IVSettings.Count == 0)
+            {
+                return;
+            }
             // An empty PreNames marks a call where no within-subjects level has been chosen yet.
-            // The within-subjects count starts again at 1 there.
+            // The within-subjects count is taken there as the product of their level counts.
             if (String.IsNullOrEmpty(PreNames))
             {
                 WithinSubjectsConditionNum = 1;
+                foreach (UniExpIVSetting IVSetting in IVSettings)
+                {
+                    if (!IVSetting.IfBetweenSubjects) WithinSubjectsConditionNum = WithinSubjectsConditionNum * IVSetting.IV_Levels.Length;
+                }
             }
             //如果当前处理的自变量是个组间变量，那递归到下一个自变量。
             if (IVSettings[IV_ID].IfBetweenSubjects && IV_ID != IVSettings.Count - 1)
@@ -2472,9 +2544,6 @@ namespace UniExpProcess
             //对于组内变量，生成一个条件
             if (!IVSettings[IV_ID].IfBetweenSubjects)
             {
-                // The within-subjects count is multiplied by this variable's number of levels.
-                WithinSubjectsConditionNum =  WithinSubjectsConditionNum * IVSettings[IV_ID].IV_Levels.Length;
-
                 //如果是最后一个实验变量，则循环创建对应的条件
                 if(IV_ID == IVSettings.Count - 1)
                 {

@@ -470,9 +470,9 @@ namespace UniExpProcess
                     //just to log
                     act.EndTime = System.DateTime.Now;
 
-                    // netw is dereferenced here without the null check used above, so ReleaseEvent
-                    // commands need a network. ShowStatus and WriteLog must also be set.
-                    string ReportTxt = act.EndTime.ToString(DateTimeFormat) + " at " + netw.LocalClientName + "\tSession " + CurrentSession.ID + " Action " + act.ID + "(" + act.Name + ") is finished";
+                    // Without a network the client name is left empty. ShowStatus and WriteLog must
+                    // be set.
+                    string ReportTxt = act.EndTime.ToString(DateTimeFormat) + " at " + (netw != null ? netw.LocalClientName : "") + "\tSession " + CurrentSession.ID + " Action " + act.ID + "(" + act.Name + ") is finished";
                     ShowStatus(ReportTxt);
                     WriteLog(ReportTxt);
                     continue;

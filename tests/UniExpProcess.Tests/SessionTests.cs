@@ -110,8 +110,49 @@ namespace UniExpProcess.Tests
         }
 
         [Fact]
+        public void AReleaseEventIsLoggedAsFinishedEvenWithoutANetwork()
+        {
+            UniExpSession session = new UniExpSession { ID = "1" };
+            session.Actions.Add(new UniExpAction { ID = "r", Name = "Release", Command = "ReleaseEvent#Content:[FOR_ALL][]Go" });
+            List<string> log = new List<string>();
+            UniExpProcess proc = new UniExpProcess();
+            proc.Experiment = new UniExpExperiment();
+            proc.Experiment.Sessions.Add(session);
+            proc.GlobalVariables = new Dictionary<string, string>();
+            proc.WriteLog = log.Add;
+            proc.ShowStatus = text => { };
+            proc.StartSession(0);
+
+            proc.ProcessSession(0);
+
+            Assert.EndsWith(" at \tSession 1 Action r(Release) is finished", log.Single());
+        }
+
+        [Fact]
+        public void ActionDescriptionsAndEndConditionsAreReadAndSurviveASave()
+        {
+            string folder = TestSupport.Folder("a.exp.xml", Script(
+                "\t<Session ID=\"1\" Name=\"S\">\n\t\t<Action ID=\"a\" Name=\"A\">\n\t\t\t<Description>Look here</Description>\n" +
+                "\t\t\t<EndCondition>Key:F;Time:2</EndCondition>\n\t\t\t<OrEndCondition>Time:5</OrEndCondition>\n\t\t</Action>\n\t</Session>\n"));
+            UniExpExperiment experiment = new UniExpExperiment();
+            Assert.True(experiment.ReadExperiment(Path.Combine(folder, "a.exp.xml")));
+            Assert.True(experiment.SaveExperiment(Path.Combine(folder, "b.exp.xml")));
+            UniExpExperiment saved = new UniExpExperiment();
+
+            Assert.True(saved.ReadExperiment(Path.Combine(folder, "b.exp.xml")));
+
+            UniExpAction action = saved.Sessions.Single().Actions.Single();
+            Assert.Equal("Look here", action.Description);
+            Assert.Equal(new[] { "Key:F|Time:2", "Time:5" }, action.ListEndConditionText);
+        }
+
+        [Fact]
         public void GeneratedConditionsCombineTheWithinSubjectsLevelsOnly()
         {
+            UniExpSession none = new UniExpSession();
+            new UniExpExperiment().GenerateExpConditions(none, 0, "");
+            Assert.Empty(none.Conditions);
+
             UniExpExperiment experiment = new UniExpExperiment();
             experiment.TrialNumPerCondition = 3;
             experiment.IVSettings.Add(new UniExpIVSetting { IV_Name = "A", IV_Levels = new[] { "a1", "a2" } });
